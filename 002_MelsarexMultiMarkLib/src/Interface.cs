@@ -3,6 +3,9 @@ using System.Drawing;
 
 namespace Melsarex.MultiMark.Lib {
     public delegate void ClickHandler(System.Windows.Forms.Control sender, MultiPaintEventArgs mpe);             
+
+    public class MultiPaintEventArgs : System.EventArgs {
+    }
 }
 
 namespace Melsarex.MultiMark.Interfaces {

@@ -182,10 +182,10 @@ namespace Melsarex.MultiMark.Lib
                 return;
             }
 
-            // Partial repaint copies only the dirty rectangles from Canvas, then overlays each
-            // pen's temporary shape at its screen-relative position.
-            foreach (Rectangle r in invalidateRectangles)
-                e.Graphics.DrawImage(Canvas, r, r, GraphicsUnit.Pixel);
+            // Partial repaint copies the area being repainted from Canvas (under Mono that is the
+            // bounds of the dirty rectangles, all of it cleared to the background), then overlays
+            // each pen's temporary shape at its screen-relative position.
+            e.Graphics.DrawImage(Canvas, e.ClipRectangle, e.ClipRectangle, GraphicsUnit.Pixel);
 
             foreach (MultiPen mp in this.PaintBoxController.MultiPens)
             {

@@ -190,12 +190,15 @@ namespace Melsarex.MultiMark.Lib {
         /// master.
         /// </summary>
         private void mum_DeviceAdded(MultiDeviceArgs mdargs) {
+            // AppKitNet reports devices on the device layer's thread: pens and their windows are
+            // made on the container's UI thread.
+            if (Container.InvokeRequired) { Container.Invoke(new MultiDeviceHandler(mum_DeviceAdded), mdargs); return; }
             MultiPen mp = null;
             mdargs.InputDevice.X = Cursor.Position.X;
             mdargs.InputDevice.Y = Cursor.Position.Y;
             if (mdargs == null) return;
             if (mdargs.InputDevice == null) return;
-            if (mdargs.InputDevice.Type == InputDeviceType.WW) {
+            if (mdargs.InputDevice.Type == InputDeviceType.WUNDERDEVICE) {
                 mp = new MultiPen(this, mdargs.InputDevice, mdargs.InputDevice.Index, mdargs.InputDevice.ID, "wunderdevice");
                 
                 // This must run before the new pen is added, since MasterPen scans the list.
@@ -217,13 +220,13 @@ namespace Melsarex.MultiMark.Lib {
                 Container.Focus();
             }
 
-            if (mdargs.InputDevice.Type == InputDeviceType.WW2) {
+            if (mdargs.InputDevice.Type == InputDeviceType.NETWORK) {
                 mp = new MultiPen(this, mdargs.InputDevice, mdargs.InputDevice.Index, mdargs.InputDevice.ID, "wunderdevice");
                 multipenlist.Add(mp);
                 Container.Focus();
             }
 
-            if (mdargs.InputDevice.Type == InputDeviceType.Mouse) {
+            if (mdargs.InputDevice.Type == InputDeviceType.MOUSE) {
                 mp = new MultiPen(this, mdargs.InputDevice, mdargs.InputDevice.Index, mdargs.InputDevice.ID, "mouse");                                         
                 mp.IsMaster = true;
                 Container.Focus();
@@ -446,7 +449,7 @@ namespace Melsarex.MultiMark.Lib {
                     InputDevice inpdevice = mum.GetDeviceByIndex(mp.Index);
                     if (inpdevice != null) {
                         
-                        if (inpdevice.Type == InputDeviceType.WW) {
+                        if (inpdevice.Type == InputDeviceType.WUNDERDEVICE) {
                             int x = (int)inpdevice.X ;
                             int y = (int)inpdevice.Y ;
                             if ((x < Width) && (y < Height)) {
@@ -454,7 +457,7 @@ namespace Melsarex.MultiMark.Lib {
                             }                                                                                                
                         }
 
-                        if (inpdevice.Type == InputDeviceType.WW2) {
+                        if (inpdevice.Type == InputDeviceType.NETWORK) {
                             // A WW2 pen is set up on the first poll where its device is found.
                             if (-1 == mp.PenType) {  
                                 mp.Cursor.Visible = true;
@@ -474,7 +477,7 @@ namespace Melsarex.MultiMark.Lib {
                             }                            
                         }
 
-                        if (inpdevice.Type == InputDeviceType.Mouse) {                                                        
+                        if (inpdevice.Type == InputDeviceType.MOUSE) {                                                        
                             Point p = PointToClient(new Point((int)inpdevice.X, (int)inpdevice.Y));                                                        
 
                             if (p.X > 0 && p.Y > 0 && (p.X < Width) && (p.Y < Height)) {                                 
