@@ -12,13 +12,12 @@ namespace Melsarex.MultiMark.Lib
 {
 	/// <summary>
 	/// Canvas control that several pens draw on at once. Strokes go straight into the Canvas
-	/// bitmap, and each changed rectangle is both merged into region (for Invalidate) and queued in
-	/// invalidateRectangles (for the next partial repaint).
+	/// bitmap, and each changed rectangle is merged into region (for Invalidate); a partial repaint
+	/// copies the repainted area from Canvas.
 	/// </summary>
 	public class MultiCanvas : UserControl, IMultiControl
 	{
         private Region region;
-        private List<Rectangle> invalidateRectangles;
         /// <summary>
         /// One WorkSheet per pen holds that pen's in-progress ellipse or rectangle until release,
         /// so concurrent drags do not overwrite each other.
@@ -97,7 +96,6 @@ namespace Melsarex.MultiMark.Lib
             // Starts as a 1x1 region because Region.Union needs an existing region to grow;
             // DoInvalidate resets it to the same.
             region = new Region(new Rectangle(0, 0, 1, 1));
-            invalidateRectangles = new List<Rectangle>();
             this.WorkSheets = new Dictionary<MultiPen, WorkSheet>();
             this.ActiveMultiPens = new Hashtable();
 
@@ -193,9 +191,6 @@ namespace Melsarex.MultiMark.Lib
                 if (workSheet.Canvas != null)
 	                e.Graphics.DrawImage(workSheet.Canvas, this.RelativePosition(workSheet.Point));
             }
-            // Cleared only on a partial paint; after a full repaint the queued rectangles are kept
-            // for the next one.
-            invalidateRectangles.Clear();
 		}
 
 
@@ -419,7 +414,6 @@ namespace Melsarex.MultiMark.Lib
                                                w + mp.PenSize,
                                                h + mp.PenSize);
             region.Union(rectangle);
-            invalidateRectangles.Add(rectangle);
 
             bgPen.Dispose();
             bgBrush.Dispose();
@@ -458,7 +452,6 @@ namespace Melsarex.MultiMark.Lib
                                                w + mp.PenSize,
                                                h + mp.PenSize);
             region.Union(rectangle);
-            invalidateRectangles.Add(rectangle);
 
 
             pen.Dispose();
@@ -480,7 +473,6 @@ namespace Melsarex.MultiMark.Lib
             Rectangle rectangle = new Rectangle(pt.X - 5,
                 pt.Y - 5, mp.Brush.Width + 5, mp.Brush.Height + 5);
             region.Union(rectangle);
-            invalidateRectangles.Add(rectangle);
 
             g.Dispose();
         }
@@ -499,7 +491,6 @@ namespace Melsarex.MultiMark.Lib
             Rectangle rectangle = new Rectangle(pt.X - 5,
                 pt.Y - 5, mp.Brush.Width + 5, mp.Brush.Height + 5);
             region.Union(rectangle);
-            invalidateRectangles.Add(rectangle);
 
             g.Dispose();
         }
@@ -533,7 +524,6 @@ namespace Melsarex.MultiMark.Lib
                                                mp.PenSize * 2,
                                                mp.PenSize * 2);
             region.Union(rectangle);
-            invalidateRectangles.Add(rectangle);
 
             g.Dispose();
         }
@@ -554,7 +544,6 @@ namespace Melsarex.MultiMark.Lib
                                                p.Y,
                                                ws.Canvas.Width, ws.Canvas.Height);
             region.Union(rectangle);
-            invalidateRectangles.Add(rectangle);
 
             g.Dispose();
             ws.Canvas.Dispose();
@@ -664,7 +653,6 @@ namespace Melsarex.MultiMark.Lib
             Rectangle bounds = new Rectangle(r.X - penwidth, r.Y - penheight, w + 2 * penwidth, h + 2 * penheight);
 
             region.Union(bounds);
-            invalidateRectangles.Add(bounds);
 
             g.Dispose();
             bgBrush.Dispose();
