@@ -98,6 +98,11 @@ namespace Melsarex.MultiMark.Lib
             region = new Region(new Rectangle(0, 0, 1, 1));
             this.WorkSheets = new Dictionary<MultiPen, WorkSheet>();
             this.ActiveMultiPens = new Hashtable();
+            // Font scaling in InitializeComponent can resize the control and so make a canvas
+            // before the owner sets its size and BackColor; it is dropped so the first SetSize or
+            // LoadFile makes the canvas.
+            if (this.myCanvas != null) this.myCanvas.Dispose();
+            this.myCanvas = null;
 
         }
 
@@ -132,11 +137,10 @@ namespace Melsarex.MultiMark.Lib
 				Canvas = newCanvas;
 			}
 
-			// Setting Width and Height raises SizeChanged, which calls SetSize again with the same
-			// values; that second call finds the canvas already large enough, so it only resizes
-			// and flags validation.
-			this.Width = width;
-			this.Height = height;
+			// Setting Size in one step raises Resize and SizeChanged, whose handlers call SetSize
+			// again with the same values; that call finds the canvas already large enough, so it
+			// only flags validation (with MustScaleDown it makes the same-sized canvas again).
+			this.Size = new Size(width, height);
 			this.MustValidate = true;
             
 		}
@@ -304,8 +308,7 @@ namespace Melsarex.MultiMark.Lib
 
             int width = Canvas.Width;
             int height = Canvas.Height;
-            this.Height = height;
-            this.Width = width;
+            this.Size = new Size(width, height);
             MustValidate = true;
             this.Invalidate();
         }

@@ -48,7 +48,7 @@ namespace MultiMark.Tests
 				var tabs = new TabControl { Dock = DockStyle.Fill };
 				form.Controls.Add(tabs);
 				int number = MultiCanvasTab.DocCounter;
-				var centred = new MultiCanvasTab(300, 200, Color.Black, false);
+				var centred = new MultiCanvasTab(100, 80, Color.Black, false);
 				var stretched = new MultiCanvasTab(300, 200, Color.Gray, true);
 				tabs.TabPages.Add(centred);
 				tabs.TabPages.Add(stretched);
@@ -57,10 +57,11 @@ namespace MultiMark.Tests
 				Assert.Equal("MultiPainting " + number + ".png", centred.Text);
 				Assert.Equal("MultiPainting " + (number + 1) + ".png", stretched.Text);
 				Assert.True(centred.FirstSave);
-				Assert.Equal(new Size(300, 200), centred.MultiCanvas.Canvas.Size);
-				Assert.True(Pixels.Is(centred.MultiCanvas, 299, 199, Color.Black));
-				Assert.Equal((centred.ClientSize.Width - 300) / 2, centred.MultiCanvas.Left);
-				Assert.Equal((centred.ClientSize.Height - 200) / 2, centred.MultiCanvas.Top);
+				Assert.Equal(new Size(100, 80), centred.MultiCanvas.Canvas.Size);
+				Assert.True(Pixels.Is(centred.MultiCanvas, 0, 0, Color.Black));
+				Assert.True(Pixels.Is(centred.MultiCanvas, 99, 79, Color.Black));
+				Assert.Equal((centred.ClientSize.Width - 100) / 2, centred.MultiCanvas.Left);
+				Assert.Equal((centred.ClientSize.Height - 80) / 2, centred.MultiCanvas.Top);
 
 				Assert.Equal(stretched.ClientSize, stretched.MultiCanvas.Size);
 				Assert.True(Pixels.Is(stretched.MultiCanvas, stretched.ClientSize.Width - 1, 0, Color.Gray));
@@ -80,6 +81,7 @@ namespace MultiMark.Tests
 			Assert.Equal("opened.png", tab.Text);
 			Assert.False(tab.FirstSave);
 			Assert.Equal(new Size(40, 30), tab.MultiCanvas.Size);
+			Assert.Equal(new Size(40, 30), tab.MultiCanvas.Canvas.Size);
 			Assert.True(Pixels.Is(tab.MultiCanvas, 5, 6, Color.Red));
 
 			var missing = new MultiCanvasTab(Path.Combine(Path.GetTempPath(), "missing.png"));
@@ -120,6 +122,7 @@ namespace MultiMark.Tests
 		public void TheCanvasClearsPastesAndGrowsButShrinksOnlyWhenScalingDown()
 		{
 			var canvas = new MultiCanvas { BackColor = Color.Yellow };
+			canvas.SetSize(100, 80);
 			canvas.ClearCanvas();
 			using (var red = new Bitmap(10, 10))
 			{
