@@ -185,8 +185,8 @@ namespace Melsarex.MultiMark.Lib {
         }
 
         /// <summary>
-        /// The first WW pen becomes a disabled master with no drawing mode, and later ones get
-        /// Pencil. A WW2 pen is only added, and UpdateDevices sets it up. A mouse pen is always a
+        /// The first WUNDERDEVICE pen becomes a disabled master with no drawing mode, and later ones get
+        /// Pencil. A NETWORK pen is only added, and UpdateDevices sets it up. A mouse pen is always a
         /// master.
         /// </summary>
         private void mum_DeviceAdded(MultiDeviceArgs mdargs) {
@@ -437,7 +437,7 @@ namespace Melsarex.MultiMark.Lib {
                      
         /// <summary>
         /// A position outside the bounds is ignored, so the pen keeps its last position. Mouse
-        /// coordinates are converted to container client coordinates first. WW positions are
+        /// coordinates are converted to container client coordinates first. WUNDERDEVICE positions are
         /// checked only against the upper bounds.
         /// </summary>
         protected void UpdateDevices() {            
@@ -458,7 +458,7 @@ namespace Melsarex.MultiMark.Lib {
                         }
 
                         if (inpdevice.Type == InputDeviceType.NETWORK) {
-                            // A WW2 pen is set up on the first poll where its device is found.
+                            // A NETWORK pen is set up on the first poll where its device is found.
                             if (-1 == mp.PenType) {  
                                 mp.Cursor.Visible = true;
                                 mp.Cursor.TopLevel = true;     
