@@ -134,6 +134,7 @@ namespace Melsarex.MultiMark.Lib
                 // BackColor from NewCanvas.
                 gNewCanvas.DrawImage(Canvas, 0, 0);
                 gNewCanvas.Dispose();
+                Canvas.Dispose();
 				Canvas = newCanvas;
 			}
 
@@ -829,6 +830,7 @@ namespace Melsarex.MultiMark.Lib
             this.Invalidate(this.region);
 
             //Reset the region
+            this.region.Dispose();
             this.region = new Region(new Rectangle(0, 0, 1, 1));
         }
 

@@ -205,11 +205,12 @@ namespace Melsarex.MultiMark.Lib
         {
 
             // Without stretch mode the canvas is centred in the client area; when the client area
-            // is smaller, the offsets go negative.
+            // is smaller, it starts at the top left so auto-scroll reaches all of it. The scroll
+            // position is added because child positions are relative to the scrolled view.
             if (!this.StretchMode)
             {
-                this.MultiCanvas.Left = (this.ClientSize.Width - this.MultiCanvas.Width) / 2;
-                this.MultiCanvas.Top = (this.ClientSize.Height - this.MultiCanvas.Height) / 2;
+                this.MultiCanvas.Left = Math.Max(0, (this.ClientSize.Width - this.MultiCanvas.Width) / 2) + this.AutoScrollPosition.X;
+                this.MultiCanvas.Top = Math.Max(0, (this.ClientSize.Height - this.MultiCanvas.Height) / 2) + this.AutoScrollPosition.Y;
             }
             //Document must be revalidate
             this.InvalidateCanvas();

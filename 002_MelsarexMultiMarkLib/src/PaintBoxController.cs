@@ -304,6 +304,7 @@ namespace Melsarex.MultiMark.Lib {
         private void myTimer_Tick(object sender, EventArgs e) {
             if (!IsRunning) return;
             
+            if (region != null) region.Dispose();
             region = new Region(new Rectangle(0, 0, 10, 10));
 
             UpdateDevices();

@@ -65,6 +65,19 @@ namespace MultiMark.Tests
 
 				Assert.Equal(stretched.ClientSize, stretched.MultiCanvas.Size);
 				Assert.True(Pixels.Is(stretched.MultiCanvas, stretched.ClientSize.Width - 1, 0, Color.Gray));
+
+				// A document larger than the tab starts at its top left, and stays there as the
+				// tab is resized while scrolled.
+				var large = new MultiCanvasTab(900, 700, Color.White, false);
+				tabs.TabPages.Add(large);
+				tabs.SelectedTab = large;
+				Ui.Pump(50);
+				Assert.Equal(Point.Empty, large.MultiCanvas.Location);
+				large.AutoScrollPosition = new Point(100, 50);
+				form.ClientSize = new Size(520, 420);
+				Ui.Pump(50);
+				Assert.Equal(large.AutoScrollPosition, large.MultiCanvas.Location);
+				Assert.Equal(new Point(-100, -50), large.AutoScrollPosition);
 			}
 		}
 
