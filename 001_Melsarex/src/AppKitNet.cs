@@ -49,6 +49,7 @@ namespace Melsarex
 
 		public InputDevice(int id)
 		{
+			ID = id;
 			buttonstate = new bool[BUTTON_MAX];
 			buttonclicked = new bool[BUTTON_MAX];
 		}
@@ -373,9 +374,8 @@ namespace Melsarex
 			{
 				MultiDeviceArgs args = new MultiDeviceArgs(device);
 				_multiDeviceAdded(args);
-				// count goes up only when at least one DeviceAdded handler is subscribed.
-				count++;
 			}
+			count++;
 
 			return device;
 		}

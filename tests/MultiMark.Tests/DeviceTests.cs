@@ -81,6 +81,10 @@ namespace MultiMark.Tests
 			Assert.Null(kit.GetDeviceByIndex(7));
 			Assert.Equal(3, kit.Count);
 			Assert.True(kit.SetMaster(1, true));
+
+			var unwatched = new AppKitNet();
+			unwatched.AddDevice(5, InputDeviceType.WUNDERDEVICE);
+			Assert.Equal(1, unwatched.Count);
 		}
 
 		[Fact]
