@@ -103,7 +103,7 @@ namespace Melsarex
 		/// </summary>
 		public delegate int MetaCallback(int index, int event_type, int A, int B, int C);
 
-		MetaCallback mystopevent;
+		MetaCallback myeventcallback;
 
 		private MultiDeviceHandler _multiDeviceAdded;
 		private MultiDeviceHandler _multiDeviceRemoved;
@@ -394,9 +394,9 @@ namespace Melsarex
 			// The delegate is kept in a field so the garbage collector does not reclaim it while
 			// appkit.dll still holds its function pointer; a local would be collected and later
 			// native calls would land on freed memory.
-			mystopevent = new MetaCallback(AppCallback);
+			myeventcallback = new MetaCallback(AppCallback);
 	
-			appkit_event_callback_set(mystopevent);
+			appkit_event_callback_set(myeventcallback);
 
 			if (appkit_start_network() != 0)
 			{
