@@ -356,9 +356,7 @@ namespace Melsarex
 			if (index < 0 || index >= MaxPointDevices)
 				return null;
 
-			int id = index;
-
-			InputDevice device = new InputDevice(id);
+			InputDevice device = new InputDevice(index);
 			device.Type = type;
 			device.Index = index;
 
@@ -524,8 +522,6 @@ namespace Melsarex
 		// Stream position data from this device
 		bool handleMaster(int id, int event_type, int A, int B, int C)
 		{
-			int index = id;
-
 			// The first mouse or network device to send an event becomes the master mouse. This
 			// returns false for that first event, so the event is still handled like any other.
 			if (_master_mouse_index == -1)
@@ -534,11 +530,11 @@ namespace Melsarex
 				_master_mouse_index = id;
 
 				if (UseOSMouse)
-				AddDevice(index, InputDeviceType.MOUSE);
+				AddDevice(id, InputDeviceType.MOUSE);
 				return false;
 			}
 
-			if (index == _master_mouse_index)
+			if (id == _master_mouse_index)
 			{
 				return true;
 			}

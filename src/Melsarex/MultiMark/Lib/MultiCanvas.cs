@@ -56,7 +56,7 @@ namespace Melsarex.MultiMark.Lib
                 // Null is ignored so the getter never has to rebuild a canvas that was just
                 // cleared.
                 if (value == null) return; //This is meaningless here
-                myCanvas = (Image)value; //Next time we get the Canvas, it'll be the intended one
+                myCanvas = value; //Next time we get the Canvas, it'll be the intended one
             }
 		}
 
@@ -307,9 +307,7 @@ namespace Melsarex.MultiMark.Lib
             g.Dispose();
             loadedFile.Dispose();
 
-            int width = Canvas.Width;
-            int height = Canvas.Height;
-            this.Size = new Size(width, height);
+            this.Size = Canvas.Size;
             MustValidate = true;
             this.Invalidate();
         }
@@ -439,7 +437,7 @@ namespace Melsarex.MultiMark.Lib
                 oldp.Y = oldp.Y - 1;
             }
 
-            Pen pen = new Pen((Color)mp.Color, mp.PenSize);
+            Pen pen = new Pen(mp.Color, mp.PenSize);
             pen.LineJoin = System.Drawing.Drawing2D.LineJoin.Round;
             pen.EndCap = System.Drawing.Drawing2D.LineCap.Round;
             pen.StartCap = System.Drawing.Drawing2D.LineCap.Round;
@@ -505,7 +503,7 @@ namespace Melsarex.MultiMark.Lib
             Point newp = RelativePosition(new Point(mp.X, mp.Y));
 
 
-            Pen pen = new Pen((Color)mp.Color, 1);
+            Pen pen = new Pen(mp.Color, 1);
             Random rand = this.PaintBoxController.Random;
             // Ten dots per call, each offset by a random sine times a random value in [-PenSize,
             // PenSize), halved, so dots stay within about PenSize/2 of the centre.

@@ -265,8 +265,7 @@ namespace Melsarex.MultiMark.Lib {
         /// </summary>
         public void Start() {            
             multipenlist = new List<MultiPen>();
-            AppKitNet a = AppKitNet.Instance;
-            a.Activate();            
+            AppKitNet.Instance.Activate();
             IsRunning = true;
             myTimer.Start();
             
@@ -432,8 +431,7 @@ namespace Melsarex.MultiMark.Lib {
         public void SetSize(int width, int height) {
             Width = width;
             Height = height;
-            AppKitNet mum = AppKitNet.Instance;
-            mum.SetScreenSize(width, height);        
+            AppKitNet.Instance.SetScreenSize(width, height);
         }
                      
         /// <summary>
@@ -451,8 +449,8 @@ namespace Melsarex.MultiMark.Lib {
                     if (inpdevice != null) {
                         
                         if (inpdevice.Type == InputDeviceType.WUNDERDEVICE) {
-                            int x = (int)inpdevice.X ;
-                            int y = (int)inpdevice.Y ;
+                            int x = inpdevice.X;
+                            int y = inpdevice.Y;
                             if ((x < Width) && (y < Height)) {
                                 mp.SetPosition(x, y);                                
                             }                                                                                                
@@ -469,8 +467,8 @@ namespace Melsarex.MultiMark.Lib {
                                 SetPenType(mp,MultiDrawMode.Pencil);
                             }
                                                         
-                            int x = (int)inpdevice.X;
-                            int y = (int)inpdevice.Y                                                       ;
+                            int x = inpdevice.X;
+                            int y = inpdevice.Y;
                             
                             if ((x > 0) && (y > 0) && ((x < Width)) && ((y < Height))) {                                                                    
 
@@ -479,7 +477,7 @@ namespace Melsarex.MultiMark.Lib {
                         }
 
                         if (inpdevice.Type == InputDeviceType.MOUSE) {                                                        
-                            Point p = PointToClient(new Point((int)inpdevice.X, (int)inpdevice.Y));                                                        
+                            Point p = PointToClient(new Point(inpdevice.X, inpdevice.Y));                                                        
 
                             if (p.X > 0 && p.Y > 0 && (p.X < Width) && (p.Y < Height)) {                                 
                                 mp.SetPosition(p.X, p.Y);
